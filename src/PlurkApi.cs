@@ -18,7 +18,8 @@ namespace PlurkApi
         {
             get
             {
-                return "https://www.plurk.com/API";
+                var url = Environment.GetEnvironmentVariable("PLURK_API_URL");
+                return string.IsNullOrEmpty(url) ? "https://www.plurk.com/API" : url;
             }
         }
 
@@ -92,7 +93,7 @@ namespace PlurkApi
             else
             {
                 var url = string.Format("{0}/{1}?api_key={2}&nick_name={3}&full_name={4}&password={5}&gender={6}&date_of_birth={7}&email={8}",
-                    "https://www.plurk.com/API",
+                    apiUrl,
                     "Users/register",
                     apiKey,
                     nick_name,
@@ -139,7 +140,7 @@ namespace PlurkApi
             password = Password;
 
             var url = string.Format("{0}/{1}?api_key={2}&username={3}&password={4}",
-                    "https://www.plurk.com/API",
+                    apiUrl,
                     "Users/login",
                     apiKey,
                     username,
@@ -234,7 +235,7 @@ namespace PlurkApi
             }
 
             var url = new StringBuilder(string.Format("{0}/{1}?api_key={2}&current_password={3}",
-                "https://www.plurk.com/API",
+                apiUrl,
                 "Users/update",
                 apiKey,
                 current_password));
@@ -2376,7 +2377,7 @@ namespace PlurkApi
 
         private static string GetVerb(Qualifier qualifier)
         {
-            return qualifier == Qualifier.say ? ":" : qualifier.ToString();
+            return qualifier == Qualifier.says ? ":" : qualifier.ToString();
         }
     }
 }

@@ -404,8 +404,15 @@ namespace PlurkApi
                 is_fan = result["is_fan"] != null && result["is_fan"].ToString() != "null" ? (bool?)result["is_fan"] : null;
                 are_friends = result["are_friends"] != null && result["are_friends"].ToString() != "null" ? (bool?)result["are_friends"] : null;
                 is_following = result["is_following"] != null && result["is_following"].ToString() != "null" ? (bool?)result["is_following"] : null;
-                // plurks is never filled by this constructor and stays null.
                 user_info = result["user_info"] == null ? null : new user_info(result["user_info"].ToString());
+                if (result["plurks"] != null)
+                {
+                    plurks = new plurks();
+                    foreach (JToken item in result["plurks"])
+                    {
+                        plurks.Add(new plurk(item.ToString()));
+                    }
+                }
             }
         }
     }
