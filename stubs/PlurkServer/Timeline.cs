@@ -75,13 +75,18 @@ namespace PlurkServer
             user.seen[plurk.id] = plurk.responses.Count;
         }
 
-        private JObject Record(Plurk plurk, User asker)
+        private static int Seen(User user, Plurk plurk)
         {
             var seen = 0;
-            if (asker != null)
+            if (user != null)
             {
-                asker.seen.TryGetValue(plurk.id, out seen);
+                user.seen.TryGetValue(plurk.id, out seen);
             }
+            return seen;
+        }
+
+        private JObject Record(Plurk plurk, User asker)
+        {
             var unread = asker == null ? 0 : asker.muted.Contains(plurk.id) ? 2 : IsUnread(asker, plurk) ? 1 : 0;
             return new JObject
             {
@@ -98,7 +103,7 @@ namespace PlurkServer
                 { "limited_to", plurk.limited_to == null ? null : string.Format("[{0}]", string.Join(",", plurk.limited_to)) },
                 { "plurk_type", plurk.limited_to == null ? 0 : 1 },
                 { "response_count", plurk.responses.Count },
-                { "responses_seen", seen },
+                { "responses_seen", Seen(asker, plurk) },
                 { "is_unread", unread },
                 { "posted", plurk.posted.ToString("r") }
             };
@@ -320,16 +325,11 @@ namespace PlurkServer
         {
             var plurk = Visible(c.user, Number(c, "plurk_id"));
             var page = plurk.responses.Skip(Number(c, "from_response")).Take(5).ToList();
-            var seen = 0;
-            if (c.user != null)
-            {
-                c.user.seen.TryGetValue(plurk.id, out seen);
-            }
             return new JObject
             {
                 { "responses", new JArray(page.Select(Record)) },
                 { "response_count", plurk.responses.Count },
-                { "responses_seen", seen },
+                { "responses_seen", Seen(c.user, plurk) },
                 { "friends", UserMap(page.Select(r => r.user)) }
             };
         }
