@@ -4,6 +4,7 @@ using System.Text;
 using System.Net;
 using System.Web;
 using System.Text.RegularExpressions;
+using System.Globalization;
 using Newtonsoft.Json.Linq;
 
 namespace PlurkApi
@@ -74,7 +75,7 @@ namespace PlurkApi
         /// <param name="email">e-mail 信箱，其格式請參照標準 e-mail 信箱格式即可。 使用 Plurk API 註冊新會員時，您的開發者帳號所綁定的 e-mail 信箱會被替代您的新用戶的身分 發出 e-mail 信件詢問您的新用戶是否願意訂閱 Plurk 電子報。</param>
         public user_info register(string nick_name, string full_name, string Password, string gender, DateTime date_of_birth, string email)
         {
-            if(string.IsNullOrEmpty(nick_name) || nick_name.Length < 3 || !Regex.IsMatch(nick_name, @"([a-zA-Z0-9_]+)"))
+            if(string.IsNullOrEmpty(nick_name) || nick_name.Length < 3 || !Regex.IsMatch(nick_name, @"^[a-zA-Z0-9_]{3,15}$"))
             {
                 return null;
             }
@@ -97,11 +98,11 @@ namespace PlurkApi
                     "Users/register",
                     apiKey,
                     nick_name,
-                    full_name,
-                    Password,
+                    HttpUtility.UrlEncode(full_name),
+                    HttpUtility.UrlEncode(Password),
                     gender,
-                    date_of_birth.ToString("yyyy-MM-dd"),
-                    email);
+                    date_of_birth.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture),
+                    HttpUtility.UrlEncode(email));
 
                 string res;
                 try
@@ -143,8 +144,8 @@ namespace PlurkApi
                     apiUrl,
                     "Users/login",
                     apiKey,
-                    username,
-                    password);
+                    HttpUtility.UrlEncode(username),
+                    HttpUtility.UrlEncode(password));
 
             string res;
             try
@@ -171,7 +172,7 @@ namespace PlurkApi
                 return false;
             }
 
-            if(obj["user_info"]["uid"] != null)
+            if(obj["user_info"] != null && obj["user_info"]["uid"] != null)
             {
                 uid = int.Parse(obj["user_info"]["uid"].ToString());
                 isLogged = (uid == -1) ? false : true;
@@ -238,23 +239,23 @@ namespace PlurkApi
                 apiUrl,
                 "Users/update",
                 apiKey,
-                current_password));
+                HttpUtility.UrlEncode(current_password)));
 
             foreach (var val in values)
             {
                 switch (val.Key)
                 {
                     case "full_name":
-                        url.AppendFormat("&full_name={0}", val.Value);
+                        url.AppendFormat("&full_name={0}", HttpUtility.UrlEncode(val.Value));
                         break;
                     case "new_password":
-                        url.AppendFormat("&new_password={0}", val.Value);
+                        url.AppendFormat("&new_password={0}", HttpUtility.UrlEncode(val.Value));
                         break;
                     case "email":
-                        url.AppendFormat("&email={0}", val.Value);
+                        url.AppendFormat("&email={0}", HttpUtility.UrlEncode(val.Value));
                         break;
                     case "display_name":
-                        url.AppendFormat("&display_name={0}", val.Value);
+                        url.AppendFormat("&display_name={0}", HttpUtility.UrlEncode(val.Value));
                         break;
                     case "privacy":
                         if(String.Compare(val.Value,"world",true) != 0 && String.Compare(val.Value,"only_friends",true) != 0 && String.Compare(val.Value,"only_me",true) != 0 )
@@ -1002,7 +1003,7 @@ namespace PlurkApi
             }
 
             response response = new response(res);
-            return response.content_raw == content ? true : false;
+            return response.id != 0 ? true : false;
         }
 
 
@@ -1839,7 +1840,7 @@ namespace PlurkApi
                  apiUrl,
                  "PlurkSearch/search",
                  apiKey,
-                 query);
+                 HttpUtility.UrlEncode(query));
 
             if (plurk_id != -1)
             {
@@ -1890,7 +1891,7 @@ namespace PlurkApi
                   apiUrl,
                  "UserSearch/search",
                  apiKey,
-                 query,
+                 HttpUtility.UrlEncode(query),
                  offset);
 
             string res;
@@ -1934,7 +1935,7 @@ namespace PlurkApi
             int offset = 0;
             user_infos rec = new user_infos();
             var users = userSearch(query, offset);
-            while (users.Count != 0)
+            while (users != null && users.Count != 0)
             {
                 offset += 10;
                 rec.AddRange(users);
@@ -2140,7 +2141,7 @@ namespace PlurkApi
                  apiUrl,
                  "Cliques/getClique",
                  apiKey,
-                 clique_name);
+                 HttpUtility.UrlEncode(clique_name));
 
             string res;
             try
@@ -2179,7 +2180,7 @@ namespace PlurkApi
                   apiUrl,
                  "Cliques/createClique",
                  apiKey,
-                 clique_name);
+                 HttpUtility.UrlEncode(clique_name));
 
             string res;
             try
@@ -2216,8 +2217,8 @@ namespace PlurkApi
                   apiUrl,
                  "Cliques/renameClique",
                  apiKey,
-                 clique_name,
-                 new_name);
+                 HttpUtility.UrlEncode(clique_name),
+                 HttpUtility.UrlEncode(new_name));
 
             string res;
             try
@@ -2254,7 +2255,7 @@ namespace PlurkApi
                   apiUrl,
                  "Cliques/add",
                  apiKey,
-                 clique_name,
+                 HttpUtility.UrlEncode(clique_name),
                  user_id);
 
             string res;
@@ -2292,7 +2293,7 @@ namespace PlurkApi
                   apiUrl,
                  "Cliques/remove",
                  apiKey,
-                 clique_name,
+                 HttpUtility.UrlEncode(clique_name),
                  user_id);
 
             string res;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using Newtonsoft.Json.Linq;
 
 namespace PlurkApi
@@ -161,15 +162,13 @@ namespace PlurkApi
             {
                 // A key present with a JSON null value would throw on the int cast, so both a
                 // missing key and a null value map to 0.
-                fans_count = result["fans_count"] == null || result["fans_count"].ToString() == "null" ? 0 : (int)result["fans_count"];
-                alerts_count = result["alerts_count"] == null || result["alerts_count"].ToString() == "null" ? 0 : (int)result["alerts_count"];
-                friends_count = result["friends_count"] == null || result["friends_count"].ToString() == "null" ? 0 : (int)result["friends_count"];
-                unread_count = result["unread_count"] == null || result["unread_count"].ToString() == "null" ? 0 : (int)result["unread_count"];
-                privacy = result["privacy"] == null || result["privacy"].ToString() == "null" ? string.Empty : (string)result["privacy"];
-                has_read_permission = result["has_read_permission"] != null && result["has_read_permission"].ToString() != "null" && (bool)result["has_read_permission"];
-                // The same null check is written twice, so a user_info key holding JSON null still
-                // reaches the user_info constructor.
-                user_info = result["user_info"] == null || result["user_info"] == null ? null : new user_info(result["user_info"].ToString());
+                fans_count = result["fans_count"] == null || result["fans_count"].Type == JTokenType.Null ? 0 : (int)result["fans_count"];
+                alerts_count = result["alerts_count"] == null || result["alerts_count"].Type == JTokenType.Null ? 0 : (int)result["alerts_count"];
+                friends_count = result["friends_count"] == null || result["friends_count"].Type == JTokenType.Null ? 0 : (int)result["friends_count"];
+                unread_count = result["unread_count"] == null || result["unread_count"].Type == JTokenType.Null ? 0 : (int)result["unread_count"];
+                privacy = result["privacy"] == null || result["privacy"].Type == JTokenType.Null ? string.Empty : (string)result["privacy"];
+                has_read_permission = result["has_read_permission"] != null && result["has_read_permission"].Type != JTokenType.Null && (bool)result["has_read_permission"];
+                user_info = result["user_info"] == null || result["user_info"].Type == JTokenType.Null ? null : new user_info(result["user_info"].ToString());
                 // plurks stays null when the key is missing; plurks_users is never filled by this
                 // constructor.
                 if (result["plurks"] != null)
@@ -309,9 +308,9 @@ namespace PlurkApi
                 id = result["id"] == null ? 0 : (int)result["id"];
                 // date_of_birth stays DateTime.MinValue when it is missing or null; quotes are
                 // removed before parsing.
-                if (result["date_of_birth"] != null && result["date_of_birth"].ToString() != "null")
+                if (result["date_of_birth"] != null && result["date_of_birth"].Type != JTokenType.Null)
                 {
-                    date_of_birth = DateTime.Parse(result["date_of_birth"].ToString().Replace("\"", ""));
+                    date_of_birth = DateTime.Parse(result["date_of_birth"].ToString().Replace("\"", ""), CultureInfo.InvariantCulture);
                 }
             }
         }
@@ -394,17 +393,15 @@ namespace PlurkApi
             }
             else
             {
-                // Unlike ownProfile, a JSON null count would throw here because only a missing key
-                // is checked.
-                fans_count = result["fans_count"] == null ? 0 : (int)result["fans_count"];
-                friends_count = result["friends_count"] == null ? 0 : (int)result["friends_count"];
+                fans_count = result["fans_count"] == null || result["fans_count"].Type == JTokenType.Null ? 0 : (int)result["fans_count"];
+                friends_count = result["friends_count"] == null || result["friends_count"].Type == JTokenType.Null ? 0 : (int)result["friends_count"];
                 privacy = result["privacy"] == null ? string.Empty : (string)result["privacy"];
-                has_read_permission = result["has_read_permission"] != null && result["has_read_permission"].ToString() != "null" && (bool)result["has_read_permission"];
+                has_read_permission = result["has_read_permission"] != null && result["has_read_permission"].Type != JTokenType.Null && (bool)result["has_read_permission"];
                 // A JSON null gives null rather than false, so "unknown" is kept apart from "no".
                 is_fan = result["is_fan"] != null && result["is_fan"].ToString() != "null" ? (bool?)result["is_fan"] : null;
                 are_friends = result["are_friends"] != null && result["are_friends"].ToString() != "null" ? (bool?)result["are_friends"] : null;
                 is_following = result["is_following"] != null && result["is_following"].ToString() != "null" ? (bool?)result["is_following"] : null;
-                user_info = result["user_info"] == null ? null : new user_info(result["user_info"].ToString());
+                user_info = result["user_info"] == null || result["user_info"].Type == JTokenType.Null ? null : new user_info(result["user_info"].ToString());
                 if (result["plurks"] != null)
                 {
                     plurks = new plurks();
@@ -482,9 +479,9 @@ namespace PlurkApi
                 is_unread = result["is_unread"] != null ? (int?)result["is_unread"] : null;
                 if (result["posted"] != null)
                 {
-                    // The timestamp is parsed in the current culture and kept with no time zone;
+                    // The timestamp is parsed in the invariant culture and kept with no time zone;
                     // posted stays MinValue when it is missing.
-                    posted = DateTime.Parse(result["posted"].ToString().Replace("\"", ""));
+                    posted = DateTime.Parse(result["posted"].ToString().Replace("\"", ""), CultureInfo.InvariantCulture);
                 }
             }
         }
@@ -549,7 +546,7 @@ namespace PlurkApi
                 }
                 if (result["posted"] != null)
                 {
-                    posted = DateTime.Parse(result["posted"].ToString().Replace("\"", ""));
+                    posted = DateTime.Parse(result["posted"].ToString().Replace("\"", ""), CultureInfo.InvariantCulture);
                 }
             }
         }
@@ -591,7 +588,7 @@ namespace PlurkApi
                 id = result["id"] == null ? 0 : (int)result["id"];
                 if (result["posted"] != null)
                 {
-                    posted = DateTime.Parse(result["posted"].ToString().Replace("\"", ""));
+                    posted = DateTime.Parse(result["posted"].ToString().Replace("\"", ""), CultureInfo.InvariantCulture);
                 }
             }
         }

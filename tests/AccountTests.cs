@@ -13,8 +13,10 @@ namespace PlurkApiTests
         {
             var nick = StandIn.Nick("reg");
             var api = new Client("key");
-            var user = api.register(nick, "Reg User", "secret1", "female", new DateTime(1991, 2, 3), "reg@example.com");
+            var user = StandIn.InCulture("th-TH", () => api.register(nick, "Reg & User", "secret1", "female", new DateTime(1991, 2, 3), "reg@example.com"));
             Assert.Equal(nick, user.nick_name);
+            Assert.Equal("Reg & User", user.full_name);
+            Assert.Equal(new DateTime(1991, 2, 3), api.getPublicProfile(nick).user_info.date_of_birth);
             Assert.Equal(0, user.gender);
             Assert.Equal(new DateTime(1991, 2, 3), user.date_of_birth);
             Assert.Null(api.register(nick.ToUpper(), "Reg User", "secret1", "female", new DateTime(1991, 2, 3), "reg@example.com"));
@@ -42,7 +44,7 @@ namespace PlurkApiTests
         public void UpdateStoresTheSettingsOnlyWithTheRightPasswordAndValues()
         {
             var api = StandIn.User("upd");
-            var values = new Dictionary<string, string> { { "display_name", "Shown" }, { "privacy", "only_friends" } };
+            var values = new Dictionary<string, string> { { "display_name", "Shown" }, { "privacy", "only_friends" }, { "full_name", "New & Name" } };
             Assert.True(api.update(StandIn.Password, values));
             Assert.False(api.update("wrong", new Dictionary<string, string> { { "full_name", "Other Name" } }));
             Assert.False(api.update(StandIn.Password, new Dictionary<string, string> { { "privacy", "nobody" } }));
@@ -50,7 +52,9 @@ namespace PlurkApiTests
             var profile = api.getOwnProfile();
             Assert.Equal("Shown", profile.user_info.display_name);
             Assert.Equal("only_friends", profile.privacy);
-            Assert.Equal("Full " + api.username, profile.user_info.full_name);
+            Assert.Equal("New & Name", profile.user_info.full_name);
+            Assert.True(api.update(StandIn.Password, new Dictionary<string, string> { { "new_password", "new+pass&1" } }));
+            Assert.True(api.login(api.username, "new+pass&1"));
         }
 
         [Fact]
@@ -66,6 +70,7 @@ namespace PlurkApiTests
             Assert.Equal("world", profile.privacy);
             Assert.True(profile.has_read_permission);
             Assert.Equal(new[] { second, first }, profile.plurks.ConvertAll(p => p.plurk_id));
+            Assert.Null(new ownProfile("{\"user_info\": null, \"fans_count\": null}").user_info);
         }
 
         [Fact]
@@ -82,6 +87,7 @@ namespace PlurkApiTests
             Assert.Equal(id, profile.plurks[0].plurk_id);
             Assert.Equal(owner.uid, reader.GetUserID(owner.username));
             Assert.Equal(-1, reader.GetUserID("nobody_here"));
+            Assert.Equal(0, new publicProfile("{\"fans_count\": null, \"user_info\": null}").fans_count);
 
             Assert.True(owner.update(StandIn.Password, new Dictionary<string, string> { { "privacy", "only_me" } }));
             profile = reader.getPublicProfile(owner.uid.ToString());

@@ -43,7 +43,7 @@ namespace PlurkApiTests
             Assert.Equal(new[] { limited }, owner.getUnreadPlurks(DateTime.Now, 10).ConvertAll(p => p.plurk_id));
             Assert.Single(owner.getPlurks(DateTime.Now, 1, ""));
 
-            var plurk = owner.getPlurk(limited);
+            var plurk = StandIn.InCulture("th-TH", () => owner.getPlurk(limited));
             Assert.Equal("for you & me", plurk.content_raw);
             Assert.Equal("for you &amp; me", plurk.content);
             Assert.Equal(other.uid, plurk.owner_id);
@@ -129,6 +129,7 @@ namespace PlurkApiTests
             var closed = owner.plurkAdd(lang.en, Qualifier.says, "closed", "2", "");
             Assert.True(responder.responseAdd(Qualifier.likes, "nice one", open));
             Assert.False(responder.responseAdd(Qualifier.likes, "nice one", closed));
+            Assert.True(owner.responseAdd(Qualifier.says, new string('r', 150), closed));
             Assert.Equal(1, owner.getUnreadCount().my);
 
             var response = owner.getResponses(open, 0)[0];

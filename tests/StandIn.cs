@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
@@ -15,7 +16,7 @@ namespace PlurkApiTests
     /// </summary>
     public static class StandIn
     {
-        public const string Password = "secret1";
+        public const string Password = "se+cr&et1";
         public static readonly string ApiUrl;
         private static int count;
 
@@ -50,6 +51,23 @@ namespace PlurkApiTests
             var api = new Client("key");
             Assert.True(api.login(nick, Password));
             return api;
+        }
+
+        /// <summary>
+        /// Makes a call with the given culture as the current one.
+        /// </summary>
+        public static T InCulture<T>(string name, Func<T> call)
+        {
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo(name);
+            try
+            {
+                return call();
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         public static void Befriend(Client one, Client other)
