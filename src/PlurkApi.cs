@@ -1108,13 +1108,13 @@ namespace PlurkApi
         {
             int offset = 0;
             user_infos rec = new user_infos();
-            var frineds = getFriends(user_id, offset);
-            while (frineds.Count != 0)
+            var friends = getFriends(user_id, offset);
+            while (friends.Count != 0)
             {
                 offset += 10;
-                rec.AddRange(frineds);
+                rec.AddRange(friends);
 
-                frineds = getFriends(user_id, offset);
+                friends = getFriends(user_id, offset);
             }
 
             return rec;
@@ -1468,8 +1468,8 @@ namespace PlurkApi
                 return rec;
             }
 
-            MatchCollection regexs = Regex.Matches(res, "\"id\": (\\d+),");
-            foreach (Match match in regexs)
+            MatchCollection matches = Regex.Matches(res, "\"id\": (\\d+),");
+            foreach (Match match in matches)
             {
                 if (match.Success)
                 {

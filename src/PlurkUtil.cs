@@ -103,7 +103,7 @@ namespace PlurkApi
         private bool _has_read_permission;
 
         private user_info _user_info;
-        private user_infos _plurks_user;
+        private user_infos _plurks_users;
         private plurks _plurks;
 
         public int fans_count
@@ -143,8 +143,8 @@ namespace PlurkApi
         }
         public user_infos plurks_users
         {
-            get { return _plurks_user; }
-            set { this._plurks_user = value; }
+            get { return _plurks_users; }
+            set { this._plurks_users = value; }
         }
         public plurks plurks
         {

@@ -15,7 +15,7 @@ namespace PlurkApi
         /// The caller's cookie is replaced after each request, so pass the same variable back in to
         /// stay logged in.
         /// </summary>
-        public string GetPage(string url, string methhod, ref System.Net.Cookie cookie, bool waitContent)
+        public string GetPage(string url, string method, ref System.Net.Cookie cookie, bool waitContent)
         {
             HttpWebResponse response = null;
             try
@@ -32,7 +32,7 @@ namespace PlurkApi
                 }
                 // Null, empty or any casing of "get" gives GET; every other value, such as "put",
                 // gives POST.
-                request.Method = string.IsNullOrEmpty(methhod) || string.Compare(methhod, "get", true) == 0 ? WebRequestMethods.Http.Get : WebRequestMethods.Http.Post;
+                request.Method = string.IsNullOrEmpty(method) || string.Compare(method, "get", true) == 0 ? WebRequestMethods.Http.Get : WebRequestMethods.Http.Post;
                 // POST goes out with an empty body, so any parameters must travel in the query
                 // string of the URL.
                 request.ContentLength = 0;
