@@ -173,12 +173,11 @@ namespace PlurkApi
                 // constructor.
                 if (result["plurks"] != null)
                 {
-                    plurks _plurks = new plurks();
+                    plurks = new plurks();
                     foreach (JToken item in result["plurks"])
                     {
-                        _plurks.Add(new plurk(item.ToString()));
+                        plurks.Add(new plurk(item.ToString()));
                     }
-                    this.plurks = _plurks;
                 }
 
             }
