@@ -15,12 +15,12 @@ namespace PlurkApi
         /// The caller's cookie is replaced after each request, so pass the same variable back in to
         /// stay logged in.
         /// </summary>
-        public string GetPage(string url, string method, ref System.Net.Cookie cookie, bool waitContent)
+        public string GetPage(string url, string method, ref Cookie cookie, bool waitContent)
         {
             HttpWebResponse response = null;
             try
             {
-                HttpWebRequest request = (HttpWebRequest)System.Net.WebRequest.Create(url);
+                HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
                 request.Proxy = WebRequest.DefaultWebProxy;
                 request.ContentType = "application/x-www-form-urlencoded";
                 request.UserAgent = "Mozilla/5.0 (Windows; U; Windows NT 6.1; en-US; rv:1.9.0.11) Gecko/2009060215 Firefox/3.0.11 GTB5 (.NET CLR 3.5.30729)";
@@ -51,9 +51,7 @@ namespace PlurkApi
                 // string.
                 if (waitContent)
                 {
-                    System.IO.Stream stream = response.GetResponseStream();
-                    System.IO.StreamReader objReader = new System.IO.StreamReader(stream, Encoding.UTF8);
-                    return objReader.ReadToEnd();
+                    return new StreamReader(response.GetResponseStream(), Encoding.UTF8).ReadToEnd();
                 }
                 else
                 {
@@ -62,7 +60,7 @@ namespace PlurkApi
             }
             catch (Exception ex)
             {
-                System.Console.WriteLine(ex.Message);
+                Console.WriteLine(ex.Message);
                 return string.Empty;
             }
             finally
